@@ -41,10 +41,16 @@ namespace KBiCaplaBD.Tests
             return free;
         }
 
-        KBiCapla LoggedIn(string user)
+        KBiCapla Connected()
         {
             var appServer = new KBiCapla();
             appServer.Set_Appserver("localhost", port.ToString());
+            return appServer;
+        }
+
+        KBiCapla LoggedIn(string user)
+        {
+            var appServer = Connected();
             object dataOut;
             string error;
             appServer.ProgramLogin(new object[] { user }, out dataOut, out error);
@@ -54,8 +60,7 @@ namespace KBiCaplaBD.Tests
         [Fact]
         public void Set_Appserver_ConnectsToTheServiceAtHostAndPort()
         {
-            var appServer = new KBiCapla();
-            appServer.Set_Appserver("localhost", port.ToString());
+            var appServer = Connected();
             appServer.BuscarFechaServidor();
             Assert.Contains("BuscarFechaServidor()", serviceLog.ToString());
             Assert.ThrowsAny<Exception>(() =>
@@ -69,8 +74,7 @@ namespace KBiCaplaBD.Tests
         [Fact]
         public void ProgramLogin_ReturnsTheServiceCodeOutputAndError()
         {
-            var appServer = new KBiCapla();
-            appServer.Set_Appserver("localhost", port.ToString());
+            var appServer = Connected();
             object dataOut;
             string error;
 
