@@ -72,7 +72,7 @@ namespace KBiCaplaBD
        
         /// <summary>
         /// The endpoint values are kept so InicializaServer can build a new channel after a dropped
-        /// connection. Each call replaces the previous channel without closing it.
+        /// connection. Each call aborts the previous channel before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -80,6 +80,7 @@ namespace KBiCaplaBD
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null) ((IClientChannel)com).Abort();
 
             // com is assumed to implement IClientChannel as well, because Dispose casts it to that
             // type.
@@ -156,9 +157,8 @@ namespace KBiCaplaBD
             try
             {
                 oReturn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref aArrParams, ref  OwnerData);
-                // Params is always reset to "" after the call. Any values the service writes back
-                // into aArrParams never reach the caller.
-                Params = "";
+                // Params gets back the array the service returns, with any output values in it.
+                Params = aArrParams;
                 return oReturn;
             }
             catch (FaultException ex)
@@ -169,14 +169,14 @@ namespace KBiCaplaBD
             {
                 InicializaServer();
                 oReturn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref aArrParams, ref  OwnerData);
-                Params = "";
+                Params = aArrParams;
                 return oReturn;
             }
             catch (System.TimeoutException ex)
             {
                 InicializaServer();
                 oReturn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref aArrParams, ref  OwnerData);
-                Params = "";
+                Params = aArrParams;
                 return oReturn;
             }
             catch (Exception ex)

@@ -98,10 +98,10 @@ namespace KBiCaplaBD.Tests
             object parameters = DBNull.Value;
             Assert.Equal("packet", midas.AS_GetRecords("Reads", -1, out recsOut, 0, null, ref parameters, ref ownerData));
             Assert.Equal(1, recsOut);
-            Assert.Equal("", parameters);
+            Assert.Equal(new object[] { "" }, parameters);
             parameters = 5;
             midas.AS_GetRecords("Reads", -1, out recsOut, 0, "", ref parameters, ref ownerData);
-            Assert.Equal("", parameters);
+            Assert.Equal(new object[] { 5 }, parameters);
             Assert.Contains("AS_GetRecords(\"Reads\", -1, 0, \"\", {\"\"}, null)", serviceLog.ToString());
             Assert.Contains("AS_GetRecords(\"Reads\", -1, 0, \"\", {5}, null)", serviceLog.ToString());
 
