@@ -16,7 +16,7 @@ namespace KBiCaplaBD
     [ComVisible(true)]
     public interface IKBiCapla
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
         int Generic(Object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -44,8 +44,8 @@ namespace KBiCaplaBD
         Object g_data_in;
         Object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         /// <summary>
         /// Text sent to the COM caller after some connection or timeout failures. It is appended
@@ -62,7 +62,7 @@ namespace KBiCaplaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // g_data_in is whatever ProgramLogin last received. If ProgramLogin was never called,
             // the login is replayed with null.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -74,17 +74,17 @@ namespace KBiCaplaBD
         /// The endpoint values are kept so InicializaServer can build a new channel after a dropped
         /// connection. Each call aborts the previous channel before replacing it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
 
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null) ((IClientChannel)com).Abort();
 
             // com is assumed to implement IClientChannel as well, because Dispose casts it to that
             // type.
-            com = new ServiceWrapper<IKBiCaplaWCF>(valueA,valueB).Channel;
+            com = new ServiceWrapper<IKBiCaplaWCF>(host,port).Channel;
         }
         #endregion
 
