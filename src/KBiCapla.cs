@@ -51,7 +51,7 @@ namespace KBiCaplaBD
         /// Text sent to the COM caller after some connection or timeout failures. It is appended
         /// directly after the exception type name.
         /// </summary>
-        private string Message = ("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente");
+        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         #endregion
         #region Métodos de Inicializaición  IAppServer
         /// <summary>
@@ -421,8 +421,7 @@ namespace KBiCaplaBD
         {
             try
             {
-                   DateTime dtRetorno = com.BuscarFechaServidor();
-                   return dtRetorno;
+                return com.BuscarFechaServidor();
                
             }
             catch (FaultException ex)
@@ -503,9 +502,7 @@ namespace KBiCaplaBD
             {
                 object[] aArrIn = (object[])pDataIN;
 
-                 int iRetorno = com.GenerarRMT(aArrIn);
-
-                 return iRetorno;
+                return com.GenerarRMT(aArrIn);
 
             }
             catch (FaultException ex)
